@@ -191,7 +191,7 @@ namespace TestBreakeout
         /// <summary>
         /// Toy 3-class softmax test: class 0 near zero, 1 negative, 2 positive.
         /// </summary>
-        public void TraningSample3()
+        public int TraningSample3()
         {
            
             List<LayerDef> layer_defs = new List<LayerDef>
@@ -254,11 +254,12 @@ namespace TestBreakeout
             FormNeuroNet form = new FormNeuroNet();
             form.net = net;
             ((System.Windows.Forms.Control)form).Show();
+            return countE;
         }
         /// <summary>
         /// Toy regression test: the single output is trained toward the sign of x1 - x2.
         /// </summary>
-        public void TraningSample2()
+        public int TraningSample2()
         {
             int temporal = 0;
             int num_state = 2;
@@ -327,12 +328,13 @@ namespace TestBreakeout
             FormNeuroNet form = new FormNeuroNet();
             form.net = net;
             ((System.Windows.Forms.Control)form).Show();
+            return countE;
         }
         /// <summary>
         /// Toy test of one regression output per class: the correct class is trained toward 1 and
         /// the other two toward 0.
         /// </summary>
-        public void TraningSample1()
+        public int TraningSample1()
         {
             int temporal = 0;
             int num_state = 2;
@@ -414,13 +416,14 @@ namespace TestBreakeout
 
                 }
             }
+            return countE;
         }
 
         /// <summary>
         /// Trains the agent's own net on the comparison task, with inputs padded to its 5-wide
         /// shape: first and last inputs are compared and the middle three are noise in [-1, 1].
         /// </summary>
-        public void BatchTraining()
+        public int BatchTraining()
         {
             System.Random rnd = new System.Random();
             for (int n = 0; n < 10000; n++)
@@ -481,7 +484,7 @@ namespace TestBreakeout
 
                 }
             }
-
+            return countE;
         }
 
     }

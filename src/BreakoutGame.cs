@@ -298,7 +298,7 @@ namespace TestBreakeout
         }
         /// <summary>
         /// Redraws the paddle on row 18 after clamping it inside the walls; for boardSize 4
-        /// boardPos stays in 3..16 and covers columns boardPos-2 to boardPos+1.
+        /// boardPos stays in 3..17 and covers columns boardPos-2 to boardPos+1.
         /// </summary>
         public void OnMove(int m)
         {
