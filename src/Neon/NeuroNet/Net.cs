@@ -67,6 +67,14 @@ namespace Neon.NeuroNet
             vw = new double[w.Length];
         }
 
+        /// <summary>
+        /// Whether w[i] is a bias rather than a weight.
+        /// </summary>
+        public bool IsBias(int i)
+        {
+            return i % (num_inputs + 1) == num_inputs;
+        }
+
         public double[] Forward(double[] x)
         {
             input = x;
@@ -141,7 +149,7 @@ namespace Neon.NeuroNet
                 double scale = System.Math.Sqrt(3.0 / l.num_inputs);
                 for (int i = 0; i < l.w.Length; i++)
                 {
-                    l.w[i] = i % (l.num_inputs + 1) != l.num_inputs ? (rand.value * 2 - 1) * scale
+                    l.w[i] = !l.IsBias(i) ? (rand.value * 2 - 1) * scale
                         : l.activation == "relu" ? 0.1 : 0;
                     l.vw[i] = 0;
                 }

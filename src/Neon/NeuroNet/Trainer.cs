@@ -75,7 +75,7 @@ namespace Neon.NeuroNet
             {
                 for (int i = 0; i < l.w.Length; i++)
                 {
-                    double l2 = i % (l.num_inputs + 1) == l.num_inputs ? 0 : l2_decay;
+                    double l2 = l.IsBias(i) ? 0 : l2_decay;
                     double g = (l.dw[i] + l2 * l.w[i]) / batch_size;
                     l.vw[i] = momentum * l.vw[i] - learning_rate * g;
                     l.w[i] += l.vw[i];
