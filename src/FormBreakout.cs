@@ -10,7 +10,7 @@ namespace TestBreakeout
     public class FormBreakout : Form
     {
         const int cell = 24;
-        public readonly BreakoutAgnet agent = new BreakoutAgnet();
+        public readonly BreakoutAgent agent = new BreakoutAgent();
         readonly Timer timer = new Timer { Interval = 30 };
         readonly MenuStrip menu = new MenuStrip();
         readonly StatusStrip statusStrip = new StatusStrip();
@@ -81,8 +81,8 @@ namespace TestBreakeout
         {
             if (keyData != Keys.Left && keyData != Keys.Right && keyData != Keys.Down)
                 return base.ProcessCmdKey(ref msg, keyData);
-            agent.OnAction(keyData == Keys.Left ? BreakoutAgnet.Action.Left
-                : keyData == Keys.Right ? BreakoutAgnet.Action.Right : BreakoutAgnet.Action.Stop);
+            agent.OnAction(keyData == Keys.Left ? BreakoutAgent.Action.Left
+                : keyData == Keys.Right ? BreakoutAgent.Action.Right : BreakoutAgent.Action.Stop);
             Redraw();
             return true;
         }

@@ -8,9 +8,9 @@ using Xunit;
 
 public class AgentTests
 {
-    static BreakoutAgnet Agent()
+    static BreakoutAgent Agent()
     {
-        var agent = new BreakoutAgnet();
+        var agent = new BreakoutAgent();
         agent.OnReset();
         agent.InitAgent();
         agent.train = true;
@@ -38,12 +38,12 @@ public class AgentTests
     public void OnActionMovesAsToldAndStoresTheStep()
     {
         var agent = Agent();
-        agent.OnAction(BreakoutAgnet.Action.Left);
+        agent.OnAction(BreakoutAgent.Action.Left);
         Assert.Equal(9, agent.boardPos);
-        agent.OnAction(BreakoutAgnet.Action.Right);
+        agent.OnAction(BreakoutAgent.Action.Right);
         Assert.Equal(10, agent.boardPos);
         var step = Assert.Single(agent.dqn.experience);
-        Assert.Equal((int)BreakoutAgnet.Action.Left, step.action);
+        Assert.Equal((int)BreakoutAgent.Action.Left, step.action);
         Assert.Same(agent.dqn.recent_exp.Last().state, step.next_state);
     }
 

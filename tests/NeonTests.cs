@@ -18,14 +18,14 @@ public class NeonTests
     [Fact]
     public void TraningSample1Learns()
     {
-        Assert.InRange(new BreakoutAgnet().TraningSample1(), 0, 20);
+        Assert.InRange(new BreakoutAgent().TraningSample1(), 0, 20);
     }
 
     [Fact]
     public void TraningSample2Learns()
     {
         // Its two relu neurons sometimes die while it learns, so it gets five tries.
-        var agent = new BreakoutAgnet();
+        var agent = new BreakoutAgent();
         try
         {
             Assert.InRange(Enumerable.Range(0, 5).Min(_ => agent.TraningSample2()), 0, 10);
@@ -41,7 +41,7 @@ public class NeonTests
     {
         try
         {
-            Assert.InRange(new BreakoutAgnet().TraningSample3(), 0, 3);
+            Assert.InRange(new BreakoutAgent().TraningSample3(), 0, 3);
             var form = Application.OpenForms.OfType<FormNeuroNet>().Single();
             Assert.True(form.Visible);
             Assert.Equal(1, form.net.layers.Single().num_inputs);
@@ -56,7 +56,7 @@ public class NeonTests
     [Fact]
     public void BatchTrainingTeachesTheAgentsNet()
     {
-        var agent = new BreakoutAgnet();
+        var agent = new BreakoutAgent();
         agent.OnReset();
         agent.InitAgent();
         Assert.InRange(agent.BatchTraining(), 0, 20);

@@ -13,7 +13,7 @@ namespace TestBreakeout
     /// Brick-breaker game driven by a Q-learning agent; each step picks a paddle move, advances the
     /// ball once and feeds the reward back to dqn.
     /// </summary>
-    public class BreakoutAgnet : BreakoutGame
+    public class BreakoutAgent : BreakoutGame
     {
         /// <summary>
         /// Order must match the network's output indices: output 0 is Stop, 1 is Left, 2 is Right.
