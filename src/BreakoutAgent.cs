@@ -39,11 +39,11 @@ namespace TestBreakeout
         public void InitAgent()
         {
             var state = GetInputState();
-            int teporal = 0;
+            int temporal = 0;
             int num_state = state.Length;
             int num_actions = System.Enum.GetNames(typeof(Action)).Length;
             // With a temporal window of 0 the input size is just the state length, 5.
-            int inputSz = num_state + teporal * (num_state + num_actions);
+            int inputSz = num_state + temporal * (num_state + num_actions);
 
             int nh = 20;
 
@@ -56,7 +56,7 @@ namespace TestBreakeout
                 new LayerDef { type="regression",num_neurons=num_actions},
             };
 
-            // temporal_window here must stay in step with teporal above, or the input layer size
+            // temporal_window here must stay in step with temporal above, or the input layer size
             // will not match the vectors the learner builds.
             dqn = new DeepQLearn21(num_state, num_actions,
                 new Opt
@@ -92,7 +92,7 @@ namespace TestBreakeout
         /// Full-grid variant with 400 inputs; using it would need the input layer rebuilt to depth
         /// 400.
         /// </summary>
-        double[] GetInputState_()
+        double[] GetGridInputState()
         {
             double[] state = new double[20 * 20];
             for (int y = 0; y < 20; y++)
@@ -191,7 +191,7 @@ namespace TestBreakeout
         /// <summary>
         /// Toy 3-class softmax test: class 0 near zero, 1 negative, 2 positive.
         /// </summary>
-        public int TraningSample3()
+        public int TrainingSample3()
         {
            
             List<LayerDef> layer_defs = new List<LayerDef>
@@ -259,7 +259,7 @@ namespace TestBreakeout
         /// <summary>
         /// Toy regression test: the single output is trained toward the sign of x1 - x2.
         /// </summary>
-        public int TraningSample2()
+        public int TrainingSample2()
         {
             int temporal = 0;
             int num_state = 2;
@@ -334,7 +334,7 @@ namespace TestBreakeout
         /// Toy test of one regression output per class: the correct class is trained toward 1 and
         /// the other two toward 0.
         /// </summary>
-        public int TraningSample1()
+        public int TrainingSample1()
         {
             int temporal = 0;
             int num_state = 2;

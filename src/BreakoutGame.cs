@@ -253,11 +253,11 @@ namespace TestBreakeout
                 bp = rand.NextDouble() * 5;
 
             }
-            OnResetBricx();
+            OnResetBricks();
             OnResetBoard(bx+bp);
             OnRegenBall(bx);
         }
-        public void OnResetBricx()
+        public void OnResetBricks()
         {
             for (int x = 0; x < tileSz; x++)
                 for (int y = 0; y < tileSz; y++)

@@ -36,9 +36,9 @@ namespace TestBreakeout
                 run,
                 train,
                 new ToolStripSeparator(),
-                new ToolStripMenuItem("Sample 1", null, (s, e) => ShowMisses("Sample 1", agent.TraningSample1())),
-                new ToolStripMenuItem("Sample 2", null, (s, e) => ShowMisses("Sample 2", agent.TraningSample2())),
-                new ToolStripMenuItem("Sample 3", null, (s, e) => ShowMisses("Sample 3", agent.TraningSample3())),
+                new ToolStripMenuItem("Sample 1", null, (s, e) => ShowMisses("Sample 1", agent.TrainingSample1())),
+                new ToolStripMenuItem("Sample 2", null, (s, e) => ShowMisses("Sample 2", agent.TrainingSample2())),
+                new ToolStripMenuItem("Sample 3", null, (s, e) => ShowMisses("Sample 3", agent.TrainingSample3())),
                 new ToolStripMenuItem("Batch training", null, (s, e) => ShowMisses("Batch training", agent.BatchTraining())),
             });
             menu.Items.Add(agentMenu);

@@ -13,22 +13,22 @@ public class NeonTests
             f.Close();
     }
 
-    // An untrained net misses 90 of TraningSample1's and BatchTraining's 100 points, about 45 of
-    // TraningSample2's and 6 of TraningSample3's 10.
+    // An untrained net misses 90 of TrainingSample1's and BatchTraining's 100 points, about 45 of
+    // TrainingSample2's and 6 of TrainingSample3's 10.
     [Fact]
-    public void TraningSample1Learns()
+    public void TrainingSample1Learns()
     {
-        Assert.InRange(new BreakoutAgent().TraningSample1(), 0, 20);
+        Assert.InRange(new BreakoutAgent().TrainingSample1(), 0, 20);
     }
 
     [Fact]
-    public void TraningSample2Learns()
+    public void TrainingSample2Learns()
     {
         // Its two relu neurons sometimes die while it learns, so it gets five tries.
         var agent = new BreakoutAgent();
         try
         {
-            Assert.InRange(Enumerable.Range(0, 5).Min(_ => agent.TraningSample2()), 0, 10);
+            Assert.InRange(Enumerable.Range(0, 5).Min(_ => agent.TrainingSample2()), 0, 10);
         }
         finally
         {
@@ -37,11 +37,11 @@ public class NeonTests
     }
 
     [Fact]
-    public void TraningSample3LearnsAndShowsItsNet()
+    public void TrainingSample3LearnsAndShowsItsNet()
     {
         try
         {
-            Assert.InRange(new BreakoutAgent().TraningSample3(), 0, 3);
+            Assert.InRange(new BreakoutAgent().TrainingSample3(), 0, 3);
             var form = Application.OpenForms.OfType<FormNeuroNet>().Single();
             Assert.True(form.Visible);
             Assert.Equal(1, form.net.layers.Single().num_inputs);
