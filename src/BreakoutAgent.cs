@@ -138,10 +138,10 @@ namespace TestBreakeout
             {
                 // Ball x falls in [1, 19); the paddle is placed up to 5 tiles to the right of it,
                 // then clamped by OnMove.
-                double ran1 = ((System.Random)dqn.mRandom).NextDouble() * (20 - 2) + 1;
-                double ran2 = ((System.Random)dqn.mRandom).NextDouble()*5;
-                OnResetBoard(ran1+ran2);
-                OnRegenBall(ran1);
+                double bx = ((System.Random)dqn.mRandom).NextDouble() * (20 - 2) + 1;
+                double bp = ((System.Random)dqn.mRandom).NextDouble()*5;
+                OnResetBoard(bx+bp);
+                OnRegenBall(bx);
                 dqn.ResetRecent();
                 regenCount++;
             }

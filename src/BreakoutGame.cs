@@ -273,11 +273,11 @@ namespace TestBreakeout
             }
             brickNum = 0;
             // 5 rows by 18 columns gives 90 bricks.
-            for (int x = 5; x < 10; x++)
+            for (int y = 5; y < 10; y++)
             {
-                for (int y = 1; y < 19; y++)
+                for (int x = 1; x < 19; x++)
                 {
-                    tile[x, y] = Tile.Brick;
+                    tile[y, x] = Tile.Brick;
                     brickNum++;
                 }
             }
