@@ -138,8 +138,8 @@ namespace TestBreakeout
             {
                 // Ball x falls in [1, 19); the paddle is placed up to 5 tiles to the right of it,
                 // then clamped by OnMove.
-                double bx = ((System.Random)dqn.mRandom).NextDouble() * (20 - 2) + 1;
-                double bp = ((System.Random)dqn.mRandom).NextDouble()*5;
+                double bx = dqn.mRandom.NextDouble() * (20 - 2) + 1;
+                double bp = dqn.mRandom.NextDouble()*5;
                 OnResetBoard(bx+bp);
                 OnRegenBall(bx);
                 dqn.ResetRecent();
@@ -185,7 +185,7 @@ namespace TestBreakeout
             qs.action = (int)act;
             qs.reward = 0;
            
-            var reward = UpdateReward((Action)qs.action);
+            var reward = UpdateReward(act);
             dqn.OnReward(qs, reward);
         }
         /// <summary>
@@ -227,7 +227,7 @@ namespace TestBreakeout
             {
                 // Test points are -0.5 to 0.4 in steps of 0.1, so only vl == 0 is tested as class
                 // 0.
-                double vl = (n - 5) / (double)10;
+                double vl = (n - 5) / 10.0;
                 var result = net.Forward(new double[] { vl});
                 var class_ = result.GetPrediction();
                 bool miss = false;
@@ -253,7 +253,7 @@ namespace TestBreakeout
             }
             FormNeuroNet form = new FormNeuroNet();
             form.net = net;
-            ((System.Windows.Forms.Control)form).Show();
+            form.Show();
             return countE;
         }
         /// <summary>
@@ -294,8 +294,8 @@ namespace TestBreakeout
             {
                 int x1 = (int)(rnd.NextDouble() * 10);
                 int x2 = (int)(rnd.NextDouble() * 10);
-                double xx1 = x1 / (double)10;
-                double xx2 = x2 / (double)10;
+                double xx1 = x1 / 10.0;
+                double xx2 = x2 / 10.0;
                 // Target is -1, 0 or 1; for example x1=3, x2=7 gives -1.
                 float diff =IMath.ZSign(x1 - x2);
                 Entry entry = Entry.Set(0, diff);
@@ -308,8 +308,8 @@ namespace TestBreakeout
             {
                 for (int n = 0; n < 10; n++)
                 {
-                    double vl = n / (double)10;
-                    double vl2 = m / (double)10;
+                    double vl = n / 10.0;
+                    double vl2 = m / 10.0;
                     var result = net.Forward(new double[] { vl, vl2 });
                     var class_ = result.w[0];
                     bool miss = false;
@@ -327,7 +327,7 @@ namespace TestBreakeout
             }
             FormNeuroNet form = new FormNeuroNet();
             form.net = net;
-            ((System.Windows.Forms.Control)form).Show();
+            form.Show();
             return countE;
         }
         /// <summary>
@@ -365,8 +365,8 @@ namespace TestBreakeout
             {
                 int x1 = (int)(rnd.NextDouble() * 10);
                 int x2 = (int)(rnd.NextDouble() * 10);
-                double xx1 = x1 / (double)10;
-                double xx2 = x2 / (double)10;
+                double xx1 = x1 / 10.0;
+                double xx2 = x2 / 10.0;
 
                 // Inputs are multiples of 0.1, so the 0.09 threshold marks only equal pairs as
                 // class 0.
@@ -431,11 +431,11 @@ namespace TestBreakeout
                 int d1 = (int)(rnd.NextDouble() * 10);
                 int d2 = (int)(rnd.NextDouble() * 10);
 
-                double x1 = d1/(double)10;
+                double x1 = d1/10.0;
                 double v1 = rnd.NextDouble()*2-1;
                 double v2 = rnd.NextDouble()*2-1;
                 double v3 = rnd.NextDouble()*2-1;
-                double x2 = d2 / (double)10;
+                double x2 = d2 / 10.0;
 
 
                 int ansClass = Math.Abs(x1 - x2) < 0.09 ? 0 : x1 < x2 ? 1 : 2;
@@ -453,8 +453,8 @@ namespace TestBreakeout
             {
                 for (int n = 0; n < 10; n++)
                 {
-                    double vl1 = n / (double)10;
-                    double vl2 = m / (double)10;
+                    double vl1 = n / 10.0;
+                    double vl2 = m / 10.0;
 
                     double v1 = rnd.NextDouble()*2-1;
                     double v2 = rnd.NextDouble()*2-1;

@@ -82,7 +82,7 @@ namespace TestBreakeout
 
                 // For example, a hit 2 tiles right of centre with boardSize 4 gives x = 1 before
                 // normalising.
-                vel.x = (bx - boardPos) / (float)boardSize*2;
+                vel.x = (bx - boardPos) / boardSize*2;
                 vel /=vel.magnitude;
                 
                 save_vel = vel * ballSpeed;
@@ -237,8 +237,8 @@ namespace TestBreakeout
 
             if (tileBall)
                 setTile((int)ball.x, (int)ball.y, Tile.Empty);
-            ball = (tpos);
-            bvel = (tvel);
+            ball = tpos;
+            bvel = tvel;
             if (tileBall)
                 setTile((int)ball.x, (int)ball.y, Tile.Ball);
         }
