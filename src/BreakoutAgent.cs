@@ -81,11 +81,11 @@ namespace TestBreakeout
         double[] GetInputState()
         {
             List<double> li = new List<double>();
-            li.Add(ball.x / 20);
-            li.Add(ball.y / 20);
+            li.Add(ball.x / tileSz);
+            li.Add(ball.y / tileSz);
             li.Add(bvel.x);
             li.Add(bvel.y);
-            li.Add(boardPos / (double)20);
+            li.Add(boardPos / (double)tileSz);
             return li.ToArray();
         }
         /// <summary>
@@ -94,9 +94,9 @@ namespace TestBreakeout
         /// </summary>
         double[] GetGridInputState()
         {
-            double[] state = new double[20 * 20];
-            for (int y = 0; y < 20; y++)
-                for (int x = 0; x < 20; x++)
+            double[] state = new double[tileSz * tileSz];
+            for (int y = 0; y < tileSz; y++)
+                for (int x = 0; x < tileSz; x++)
                 {
                     double s = 0;
                     if (tile[y, x] == Tile.Wall)
@@ -107,7 +107,7 @@ namespace TestBreakeout
                         s = 1;
                     if (tile[y, x] == Tile.Ball)
                         s = -1;
-                    state[y * 20 + x] = s;
+                    state[y * tileSz + x] = s;
                 }
             return state;
         }
@@ -138,7 +138,7 @@ namespace TestBreakeout
             {
                 // Ball x falls in [1, 19); the paddle is placed up to 5 tiles to the right of it,
                 // then clamped by OnMove.
-                double bx = dqn.mRandom.NextDouble() * (20 - 2) + 1;
+                double bx = dqn.mRandom.NextDouble() * (tileSz - 2) + 1;
                 double bp = dqn.mRandom.NextDouble()*5;
                 OnResetBoard(bx+bp);
                 OnRegenBall(bx);

@@ -249,7 +249,7 @@ namespace TestBreakeout
             double bp = 0;
             if (rand != null)
             {
-                bx = rand.NextDouble() * (20 - 2) + 1;
+                bx = rand.NextDouble() * (tileSz - 2) + 1;
                 bp = rand.NextDouble() * 5;
 
             }
@@ -261,7 +261,7 @@ namespace TestBreakeout
         {
             for (int x = 0; x < tileSz; x++)
                 for (int y = 0; y < tileSz; y++)
-                    tile[y, x] = 0;
+                    tile[y, x] = Tile.Empty;
             for (int x = 0; x < tileSz; x++)
             {
                 // tile[x, 0] and tile[x, 19] are the left and right columns; tile[0, x] is the top
@@ -303,7 +303,7 @@ namespace TestBreakeout
         public void OnMove(int m)
         {
             for (int x = 1; x < tileSz - 1; x++)
-                tile[18, x] = 0;
+                tile[18, x] = Tile.Empty;
             boardPos += m;
             if (boardPos < 1 + boardSize / 2)
                 boardPos = 1 + boardSize / 2;

@@ -1,7 +1,7 @@
 namespace TestBreakeout
 {
     /// <summary>
-    /// What stands on one cell of the 20x20 grid; Empty is 0, so writing 0 clears a cell.
+    /// What stands on one cell of the 20x20 grid; Empty is 0, so a new grid starts empty.
     /// </summary>
     public enum Tile
     {
